@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public enum KeyCode
     {
@@ -39,7 +39,6 @@ namespace UnityEngine
         internal readonly List<Component> m_components = new List<Component>();
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf { get; private set; } = true;
 
         public GameObject(string name)
