@@ -251,7 +251,7 @@ namespace ValteVia
                             // The category number from EsyaKategorileri.KategoriBul steers
                             // SandiktanAl toward chests tagged with the same number.
                             int hedefYakitNo = EsyaKategorileri.KategoriBul(firin.m_fuelItem.m_itemData);
-                            if (SandiktanAl(firin.transform.position, firinSandiklari, hedefYakitNo, firin.m_fuelItem, out int kaynak, out float mesafe))
+                            if (SandiktanAl(firin.transform.position, firinSandiklari, hedefYakitNo, firin.m_fuelItem, out _, out _))
                             {
                                 firinNv.InvokeRPC("RPC_AddFuel");
                             }
@@ -329,7 +329,7 @@ namespace ValteVia
                         if (!OdunKorumasiUygunMu(ocakMenzilSandiklari, ocak.m_fuelItem)) continue;
 
                         int ocakYakitNo = EsyaKategorileri.KategoriBul(ocak.m_fuelItem.m_itemData);
-                        if (SandiktanAl(ocak.transform.position, ocakMenzilSandiklari, ocakYakitNo, ocak.m_fuelItem, out int kY, out float mY))
+                        if (SandiktanAl(ocak.transform.position, ocakMenzilSandiklari, ocakYakitNo, ocak.m_fuelItem, out _, out _))
                         {
                             // Here ownership is claimed only after an item was actually removed,
                             // just before invoking the RPC.
