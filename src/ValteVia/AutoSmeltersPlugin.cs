@@ -288,7 +288,7 @@ namespace ValteVia
                             }
 
                             int hedefHammaddeNo = EsyaKategorileri.KategoriBul(conversion.m_from.m_itemData);
-                            if (SandiktanAl(firin.transform.position, firinSandiklari, hedefHammaddeNo, conversion.m_from, out int kaynakNo, out float mesafeHedef))
+                            if (SandiktanAl(firin.transform.position, firinSandiklari, hedefHammaddeNo, conversion.m_from, out int kaynakNo, out float mesafe))
                             {
                                 // The ore is added by prefab name through the smelter's own RPC,
                                 // after one unit has already left a chest.
@@ -296,7 +296,7 @@ namespace ValteVia
 
                                 if (BildirimGoster.Value)
                                 {
-                                    Player.m_localPlayer.Message(MessageHud.MessageType.TopLeft, string.Format("Otomasyon: -1 {0} (Sandik #{1}, {2:F0}m)", conversion.m_from.name, kaynakNo, mesafeHedef));
+                                    Player.m_localPlayer.Message(MessageHud.MessageType.TopLeft, string.Format("Otomasyon: -1 {0} (Sandik #{1}, {2:F0}m)", conversion.m_from.name, kaynakNo, mesafe));
                                 }
                                 // Stops after the first successful conversion, so a smelter gets
                                 // at most one raw item per tick.
@@ -320,8 +320,8 @@ namespace ValteVia
                         if (ocakNv == null || !ocakNv.IsValid()) continue;
                         if (!ocakNv.GetZDO().GetBool("Dorvovik_FirinOto", true)) continue;
 
-                        float c_yakit = ocakNv.GetZDO().GetFloat("fuel", 0f);
-                        if (c_yakit > (ocak.m_maxFuel - 1f)) continue;
+                        float ocakYakit = ocakNv.GetZDO().GetFloat("fuel", 0f);
+                        if (ocakYakit > (ocak.m_maxFuel - 1f)) continue;
 
                         var ocakMenzilSandiklari = tumSandiklar.Where(c => Vector3.Distance(ocak.transform.position, c.transform.position) <= FirinMenzili.Value).ToList();
                         if (ocakMenzilSandiklari.Count == 0) continue;
@@ -397,8 +397,8 @@ namespace ValteVia
                 .ToList();
 
             int kalan = stack;
-            int ilerkiSandikNo = 0;
-            float ilerkiMesafe = 0f;
+            int hedefSandikNo = 0;
+            float hedefMesafe = 0f;
 
             foreach (var kutu in siraliSandiklar)
             {
@@ -422,8 +422,8 @@ namespace ValteVia
                         // The chest number and distance are read only after a successful add, and
                         // only for the notice text.
                         SandikZDOKaydet(sNv, inv);
-                        ilerkiSandikNo = sNv.GetZDO().GetInt("Dorvovik_SandikNo", 0);
-                        ilerkiMesafe = Vector3.Distance(__instance.transform.position, kutu.transform.position);
+                        hedefSandikNo = sNv.GetZDO().GetInt("Dorvovik_SandikNo", 0);
+                        hedefMesafe = Vector3.Distance(__instance.transform.position, kutu.transform.position);
                         kalan = 0;
                         break;
                     }
@@ -432,7 +432,7 @@ namespace ValteVia
 
             if (kalan == 0 && BildirimGoster.Value && Player.m_localPlayer != null)
             {
-                Player.m_localPlayer.Message(MessageHud.MessageType.TopLeft, string.Format("Otomasyon: +{0} {1} -> Sandik #{2} ({3:F0}m)", stack, hedefPrefab.name, ilerkiSandikNo, ilerkiMesafe));
+                Player.m_localPlayer.Message(MessageHud.MessageType.TopLeft, string.Format("Otomasyon: +{0} {1} -> Sandik #{2} ({3:F0}m)", stack, hedefPrefab.name, hedefSandikNo, hedefMesafe));
             }
 
             return (kalan > 0);
@@ -485,14 +485,14 @@ namespace ValteVia
         {
             kaynakNo = 0;
             mesafe = 0f;
-            var segim = sandiklar.OrderByDescending(s => {
+            var secim = sandiklar.OrderByDescending(s => {
                  int no = s.GetComponentInParent<ZNetView>()?.GetZDO()?.GetInt("Dorvovik_SandikNo", 0) ?? 0;
                  if (no == sandikNo && sandikNo != 0) return 3;
                  if (no == 0) return 2;
                  return 1;
             }).ThenBy(s => Vector3.Distance(merkez, s.transform.position)).ToList();
 
-            foreach (var kaynak in segim)
+            foreach (var kaynak in secim)
             {
                 ZNetView nv = kaynak.GetComponentInParent<ZNetView>();
                 if (nv == null || !nv.IsValid()) continue;
